@@ -1,0 +1,12 @@
+using Zenject;
+
+public class LoginInstaller : MonoInstaller<TestInstaller>
+{
+    public override void InstallBindings()
+    {
+        // One shared wrapper for every consumer in this container.
+        Container.Bind<PlayFabWrapper>()
+                 .AsSingle();
+    }
+
+}

@@ -1,0 +1,15 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Does nothing and finishes after one frame.
+/// </summary>
+public class ShakeCardPlayer : CardPlayer
+{
+    public ShakeCardPlayer() { }
+
+    public override IEnumerator RunCard(CardData card)
+    {
+        yield return null;
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections;
+using UnityEngine;
+
+/// <summary>
+/// Does nothing and finishes after one frame.
+/// </summary>
+public class WaitCardPlayer : CardPlayer
+{
+    public WaitCardPlayer() { }
+    public override IEnumerator RunCard(CardData card)
+    {
+        yield return null;
+    }
+}
