@@ -170,16 +170,16 @@ public partial class CharacterLoader : MonoBehaviour
         this.sprites.Add("HeadRimlights", headRimlight);
         this.sprites.Add("HeadFacialHair", headFacialHair);
 
-        this.sprites.Add("FaceDeco", faceDeco);
+        this.sprites.Add("FaceDeco", this.faceDeco);
         this.sprites.Add("Earrings(Front)", earringsFront);
         this.sprites.Add("Earrings(Back)", earringsBack);
 
         this.sprites.Add("Shirt(Front)", shirtFront);
         this.sprites.Add("Shirt(Back)", shirtBack);
-        this.sprites.Add("Eyes", eyes);
+        this.sprites.Add("Eyes", this.eyes);
 
-        this.sprites.Add("Nose", nose);
-        this.sprites.Add("Mouth", mouth);
+        this.sprites.Add("Nose", this.nose);
+        this.sprites.Add("Mouth", this.mouth);
         this.sprites.Add("Hair(Front)Base", hairFront);
         this.sprites.Add("Hair(Front)Shadow", hairFrontShadow);
         this.sprites.Add("Hair(Front)Shadows", hairFrontShadow);

@@ -7,8 +7,6 @@ using UnityEngine;
 using Zenject;
 using UniRx;
 using Newtonsoft.Json;
-using Stores.CatalogStoreItems;
-using Stores.PlayFabResults;
 public class LoadAssetTests : MonoBehaviour
 {
     [Inject]

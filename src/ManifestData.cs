@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -45,4 +47,12 @@ public class ManifestData
 	/// </summary>
 	[JsonExtensionData]
 	IDictionary<string, JToken> _additionalData;
+
+	[OnDeserialized]
+	void OnDeserialized(StreamingContext context)
+	{
+		// Each raw card becomes the card data type its "type" maps to.
+		Cards = _additionalData["cards"].Select(card => (CardData)card.ToObject(Type.GetType(cardTypeMapping[(string)card["type"]]))).ToList();
+		CardIndexMap = Cards.Select((card, index) => new { card.id, index }).ToDictionary(x => x.id, x => x.index);
+	}
 }

@@ -373,7 +373,7 @@ public class StoryRenderer : MonoBehaviour
         return mainCanvas.bookCatalogueUI.SetupCatalogue(data);
     }
 
-    public IObservable<BookData> DisplayChapterLoadModal(BookData data, bool nextChapter)
+    public IObservable<BookData> DisplayChapterLoadModal(BookData data, bool nextChapter = false)
     {
         return mainCanvas.chapterLoadModalUI.Setup(data, nextChapter);
     }

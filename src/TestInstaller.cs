@@ -1,4 +1,3 @@
-using Stores;
 using UnityEngine;
 using Zenject;
 
@@ -15,7 +14,7 @@ public class TestInstaller : MonoInstaller<TestInstaller>
     public override void InstallBindings()
     {
         // Create Card Player Factory
-        Container.BindFactory<CardData, CardPlayer, CardPlayer.CardPlayerFactory>().FromFactory<CardPlayer.CardPlayerFactory>();
+        Container.BindFactory<CardData, CardPlayer, CardPlayer.CardPlayerFactory>().FromFactory<CardPlayerFactory>();
 
 
         // Asset Bundle Data Store for asset bundle asset.

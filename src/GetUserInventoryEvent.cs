@@ -1,0 +1,7 @@
+using PlayFab.ClientModels;
+
+public class GetUserInventoryEvent : GameEvent
+{
+    public bool Success;
+    public GetUserInventoryResult e;
+}
