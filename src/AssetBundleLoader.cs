@@ -1,6 +1,5 @@
 using System.Collections;
 using UniRx;
-using UnityEngine;
 using Zenject;
 
 /// <summary>

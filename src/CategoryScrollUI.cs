@@ -54,7 +54,7 @@ public class CategoryScrollUI : MonoBehaviour
                             }
                         }
                     }
-                    chapterSelector.GetComponentInChildren<Slider>().value = slider;
+                    chapterSelector.GetComponentInChildren<Slider>(true).value = slider;
                 });
                 return chapterSelector.GetComponent<Button>().OnClickAsObservable().Select(_ => book);
             }

@@ -63,7 +63,7 @@ public class OutfitSelectionUI : MonoBehaviour {
     public IObservable<OutfitChoiceData> DisplayChoices(string cardId, IList<OutfitChoiceData> choices) {
         this.outfitName.text = "Choose your outfit";
         this.selectionButton.interactable = false;
-        this.selectionButton.GetComponentInChildren<Text>().text = "Continue";
+        this.selectionButton.GetComponentInChildren<Text>(true).text = "Continue";
         this.costPanel.SetActive(false);
         this.gameObject.SetActive(true);
         this.outfitButtonTemplate.gameObject.SetActive(false);

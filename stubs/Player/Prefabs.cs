@@ -25,12 +25,30 @@ public class Prefabs
         ["OutfitSelectionUI.outfitButtonTemplate"] = new[] { "Button", "/Text" },
         ["SliderToggle.onText"] = new[] { "Text" },
         ["SliderToggle.offText"] = new[] { "Text" },
+        ["ChapterLoadModalUI.carousel"] = new[] { "ScrollRect" },
+        ["ChapterLoadModalUI.chapterPanel"] = new[] { "CarouselItem" },
+        ["PurchaseScreenUI.itemTemplate"] = new[] { "Button" },
+        ["GameOverlayUI.tapToContinue"] = new[] { "/Text" },
     };
+
+    /// <summary>Fields that point to a component on their owner's object (".") or on another field's object.</summary>
+    static readonly Dictionary<string, string> sameAs = new Dictionary<string, string> {
+        ["ChapterModalPanel.grayscaleSprite"] = "chapterImage",
+        ["Carousel.scrollRect"] = ".",
+    };
+
+    /// <summary>Objects that the editor holds inactive until the code shows them.</summary>
+    static readonly HashSet<string> hidden = new HashSet<string> { "ChapterLoadModalUI.restartBookPanel", "GameOverlayUI.tapToContinue", "DialogueBox.choiceTemplate" };
+
+    /// <summary>Texts that the editor holds on a field's object.</summary>
+    static readonly Dictionary<string, string> labels = new Dictionary<string, string> { ["GameOverlayUI.tapToContinue"] = "Tap to continue" };
 
     /// <summary>Fields whose object sits under another field's object of the same owner.</summary>
     static readonly Dictionary<string, string> under = new Dictionary<string, string> {
         ["MainCanvas.toolbarPanel"] = "bookCatalogueUI",
         ["ChapterLoadModalUI.chapterPanel"] = "ChapterContentPanel",
+        ["ChapterLoadModalUI.ChapterContentPanel"] = "carousel",
+        ["DialogueBox.choiceTemplate"] = "choicePanel",
     };
 
     public Prefabs()
@@ -45,7 +63,7 @@ public class Prefabs
         canvas.AddComponent<Canvas>();
         Add(canvas, typeof(MainCanvas));
         foreach (var screen in canvas.GetComponent<MainCanvas>().GetType().GetFields())
-            if (typeof(MonoBehaviour).IsAssignableFrom(screen.FieldType) && !under.ContainsKey("MainCanvas." + screen.Name))
+            if (typeof(MonoBehaviour).IsAssignableFrom(screen.FieldType) && !under.ContainsKey("MainCanvas." + screen.Name) && screen.Name != "backgroundImageUI")
                 ((Component)screen.GetValue(canvas.GetComponent<MainCanvas>())).gameObject.SetActive(false);
         return canvas;
     }
@@ -85,13 +103,16 @@ public class Prefabs
         foreach (var field in fields)
         {
             var key = owner.GetType().Name + "." + field.Name;
-            var go = separate.Contains(key) ? Root(field.Name) : Child(owner.gameObject, field.Name);
+            var go = sameAs.TryGetValue(key, out var other) ? (other == "." ? owner.gameObject : built[other])
+                : separate.Contains(key) ? Root(field.Name) : Child(owner.gameObject, field.Name);
             built[field.Name] = go;
             if (extras.TryGetValue(key, out var parts))
                 foreach (var part in parts)
                     Add(part.StartsWith("/") ? Child(go, part.Substring(1)) : go, Type(part.TrimStart('/')));
             var value = Add(go, field.FieldType);
             field.SetValue(owner, field.FieldType == typeof(GameObject) ? go : (object)value);
+            if (labels.TryGetValue(key, out var label)) go.GetComponentInChildren<Text>(true).text = label;
+            if (hidden.Contains(key)) go.SetActive(false);
         }
         foreach (var pair in under)
         {
@@ -103,7 +124,8 @@ public class Prefabs
 
     static Type Type(string name)
     {
-        return typeof(Text).Assembly.GetTypes().First(t => t.Name == name && t.Namespace != null && t.Namespace.StartsWith("UnityEngine"));
+        return typeof(Text).Assembly.GetTypes().Concat(typeof(MainCanvas).Assembly.GetTypes())
+            .First(t => t.Name == name && (Own(t) || t.Namespace != null && t.Namespace.StartsWith("UnityEngine")));
     }
 
     static GameObject Child(GameObject parent, string name)

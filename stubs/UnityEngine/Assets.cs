@@ -36,7 +36,8 @@ namespace UnityEngine
 
     public class AudioClip : Object { }
 
-    /// <summary>A bundle is a folder: *.json and *.txt are TextAssets, *.png Texture2Ds, *.wav and *.ogg AudioClips, named by file name.</summary>
+    /// <summary>A bundle is a folder: *.json and *.txt are TextAssets, *.png Texture2Ds, *.wav and *.ogg AudioClips, named by file name;
+    /// a sub-folder is a SpriteAtlas of its PNGs, named by the folder.</summary>
     public class AssetBundle : Object
     {
         string folder;
@@ -49,7 +50,8 @@ namespace UnityEngine
 
         public Object[] LoadAllAssets()
         {
-            return assets ??= Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal).Select(Load).OfType<Object>().ToArray();
+            return assets ??= Directory.GetFiles(folder).OrderBy(f => f, StringComparer.Ordinal).Select(Load).OfType<Object>()
+                .Concat(Directory.GetDirectories(folder).Select(d => new UnityEngine.U2D.SpriteAtlas(d))).ToArray();
         }
 
         static Object Load(string file)

@@ -206,6 +206,7 @@ namespace UnityEngine
                 bool more;
                 try { more = top.MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); Finish(); return; }
+                if (done) return;
                 if (!more)
                 {
                     stack.Pop();
@@ -270,7 +271,7 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[warning] " + message); }
         public static void LogError(object message) { Write("[error] " + message); }
-        public static void LogException(Exception exception) { Write("[error] " + exception.GetType().Name + ": " + exception.Message); }
+        public static void LogException(Exception exception) { Write("[error] " + exception.GetType().Name + ": " + exception.Message + (Environment.GetEnvironmentVariable("UNITY_STACKTRACE") != null ? "\n" + exception.StackTrace : "")); }
     }
 }
 

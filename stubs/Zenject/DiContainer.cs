@@ -9,11 +9,6 @@ namespace Zenject
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Method)]
     public class InjectAttribute : Attribute { }
 
-    public class ZenjectException : Exception
-    {
-        public ZenjectException(string message) : base(message) { }
-    }
-
     public interface IFactory<TParam, TValue>
     {
         TValue Create(TParam param);
@@ -26,7 +21,7 @@ namespace Zenject
 
         public virtual TValue Create(TParam param)
         {
-            if (create == null) throw new ZenjectException(GetType().FullName + " was not made through its BindFactory binding");
+            if (create == null) throw new InvalidOperationException(GetType().FullName + " was not made through its BindFactory binding");
             return create(param);
         }
     }
@@ -68,7 +63,7 @@ namespace Zenject
         internal object Construct(Type type, object[] args)
         {
             var ctor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault();
-            if (ctor == null || type.IsAbstract) throw new ZenjectException("Cannot instantiate " + type.Name + ": no public constructor");
+            if (ctor == null || type.IsAbstract) throw new InvalidOperationException("Cannot instantiate " + type.Name + ": no public constructor");
             return ctor.Invoke(ctor.GetParameters().Select(p => Resolve(p.ParameterType, args, type)).ToArray());
         }
 
@@ -89,7 +84,7 @@ namespace Zenject
             var arg = args?.FirstOrDefault(a => type.IsInstanceOfType(a));
             if (arg != null) return arg;
             if (bindings.TryGetValue(type, out var binding)) return binding.Get();
-            throw new ZenjectException("Unable to resolve " + type.Name + (into != null ? " while injecting " + into.Name : "") + ": nothing is bound to it");
+            throw new InvalidOperationException("Unable to resolve " + type.Name + (into != null ? " while injecting " + into.Name : "") + ": nothing is bound to it");
         }
 
         internal void ResolveNonLazy()
@@ -106,7 +101,7 @@ namespace Zenject
             var copy = (GameObject)UnityEngine.Object.Instantiate(original, holder.transform, false);
             var all = copy.GetComponentsInChildren<MonoBehaviour>(true);
             var main = all.FirstOrDefault(c => type.IsInstanceOfType(c));
-            if (main == null) throw new ZenjectException("Prefab " + original.name + " has no " + type.Name);
+            if (main == null) throw new InvalidOperationException("Prefab " + original.name + " has no " + type.Name);
             binder?.Keep(main);
             foreach (var mb in all) Inject(mb, mb == main ? args : null);
             copy.transform.SetParent(null, false);
@@ -164,7 +159,7 @@ namespace Zenject
             make = b =>
             {
                 var types = select(new TypeFilter()).Types.ToList();
-                if (types.Count != 1) throw new ZenjectException(types.Count + " types are bound to " + contract.Name + "; resolve one of them instead");
+                if (types.Count != 1) throw new InvalidOperationException(types.Count + " types are bound to " + contract.Name + "; resolve one of them instead");
                 return To(types[0]).make(b);
             };
             return this;
@@ -185,7 +180,7 @@ namespace Zenject
         internal object Get()
         {
             if (instance != null) return instance;
-            if (making) throw new ZenjectException("Circular dependency while making " + contract.Name);
+            if (making) throw new InvalidOperationException("Circular dependency while making " + contract.Name);
             making = true;
             try { return make(this); }
             finally { making = false; }
