@@ -29,6 +29,7 @@ public class Prefabs
         ["ChapterLoadModalUI.chapterPanel"] = new[] { "CarouselItem" },
         ["PurchaseScreenUI.itemTemplate"] = new[] { "Button" },
         ["GameOverlayUI.tapToContinue"] = new[] { "/Text" },
+        ["OutfitChoiceButton.premium"] = new[] { "Text" },
     };
 
     /// <summary>Fields that point to a component on their owner's object (".") or on another field's object.</summary>
@@ -41,7 +42,9 @@ public class Prefabs
     static readonly HashSet<string> hidden = new HashSet<string> { "ChapterLoadModalUI.restartBookPanel", "GameOverlayUI.tapToContinue", "DialogueBox.choiceTemplate" };
 
     /// <summary>Texts that the editor holds on a field's object.</summary>
-    static readonly Dictionary<string, string> labels = new Dictionary<string, string> { ["GameOverlayUI.tapToContinue"] = "Tap to continue" };
+    static readonly Dictionary<string, string> labels = new Dictionary<string, string> {
+        ["GameOverlayUI.tapToContinue"] = "Tap to continue", ["OutfitChoiceButton.premium"] = "Premium", ["ChapterLoadModalUI.CostPanel"] = "1",
+        ["SliderToggle.onText"] = "On", ["SliderToggle.offText"] = "Off" };
 
     /// <summary>Fields whose object sits under another field's object of the same owner.</summary>
     static readonly Dictionary<string, string> under = new Dictionary<string, string> {
