@@ -71,18 +71,18 @@ public class Player
                 var index = words.Length > 2 ? int.Parse(words[2]) : 1;
                 var button = Find<Button>(words[1]).Where(b => b.interactable).Skip(index - 1).FirstOrDefault();
                 if (button == null) return "no button " + words[1] + "\n";
-                FrameLoop.Tap();
-                button.onClick.Invoke();
+                FrameLoop.Tap(button.onClick.Invoke);
                 break;
             case "type":
                 var input = Find<InputField>(words[1]).FirstOrDefault();
                 if (input == null) return "no input " + words[1] + "\n";
-                input.text = words.Length > 2 ? words[2] : string.Empty;
+                FrameLoop.Input(() => input.text = words.Length > 2 ? words[2] : string.Empty);
                 break;
             case "scroll":
                 var scroll = Find<ScrollRect>(words[1]).FirstOrDefault();
                 if (scroll == null) return "no scroll view " + words[1] + "\n";
-                scroll.horizontalNormalizedPosition = float.Parse(words[2], CultureInfo.InvariantCulture);
+                var position = float.Parse(words[2], CultureInfo.InvariantCulture);
+                FrameLoop.Input(() => scroll.horizontalNormalizedPosition = position);
                 break;
             case "wait":
                 FrameLoop.RunSeconds(float.Parse(words[1], CultureInfo.InvariantCulture));

@@ -80,7 +80,17 @@ namespace UnityEngine
             foreach (var c in routines.Where(r => r.owner == (object)owner).ToList()) c.Finish();
         }
 
-        public static void Tap() { tapPending = true; }
+        static readonly List<Action> inputs = new List<Action>();
+
+        /// <summary>A tap in the next frame; what it touches (a button's click) runs in that frame's input phase.</summary>
+        public static void Tap(Action touched = null)
+        {
+            tapPending = true;
+            if (touched != null) Input(touched);
+        }
+
+        /// <summary>Runs the reader's input (typing, a swipe) in the next frame's input phase.</summary>
+        public static void Input(Action input) { inputs.Add(input); }
 
         public static void RunSeconds(float seconds)
         {
@@ -93,6 +103,9 @@ namespace UnityEngine
             Frame++;
             tapNow = tapPending;
             tapPending = false;
+            var input = inputs.ToList();
+            inputs.Clear();
+            foreach (var a in input) Safe(a);
 
             foreach (var b in toStart.ToList())
             {
@@ -154,6 +167,7 @@ namespace UnityEngine
             GameObject.roots.Clear();
             PlayerPrefs.DeleteAll();
             tapPending = tapNow = false;
+            inputs.Clear();
         }
     }
 
