@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UniRx;
@@ -24,8 +25,12 @@ public class CharacterPresetUI : MonoBehaviour {
         result.Shirt = preset.Shirt ?? result.Shirt;
         result.Hat = preset.Hat ?? result.Hat;
         result.Earrings = preset.Earrings ?? result.Earrings;
-        // Card data names a character's colours colorSets, as CharacterPresetCardEditor reads them.
-        result.colorSet = preset.colorSet ?? preset.colorSets ?? result.colorSet;
+        // Card data names a character's colours colorSets, as CharacterPresetCardEditor reads them;
+        // each colour category the preset sets replaces the character's.
+        foreach (var colors in preset.colorSet ?? preset.colorSets ?? new Dictionary<string, JToken>()) {
+            result.colorSet = result.colorSet ?? new Dictionary<string, JToken>();
+            result.colorSet[colors.Key] = colors.Value;
+        }
         return result;
     }
 
