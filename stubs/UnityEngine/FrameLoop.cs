@@ -285,7 +285,7 @@ namespace UnityEngine
         public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Write("[warning] " + message); }
         public static void LogError(object message) { Write("[error] " + message); }
-        public static void LogException(Exception exception) { Write("[error] " + exception.GetType().Name + ": " + exception.Message + (Environment.GetEnvironmentVariable("UNITY_STACKTRACE") != null ? "\n" + exception.StackTrace : "")); }
+        public static void LogException(Exception exception) { Write("[error] " + exception.GetType().Name + ": " + exception.Message); }
     }
 }
 
