@@ -8,11 +8,11 @@ using Zenject;
 public class AssetBundleLoader
 {
     [Inject] private PlayFabWrapper playfab;
-    [Inject] private AssetBundleDataStore datastore;
+    [Inject] private DataPipeline dataPipeline;
 
     /// <summary>
     /// The bundle comes from the URL the chapter token gives; a refused token (an empty URL) ends in
-    /// an error. An asset name already in the store keeps its asset.
+    /// an error.
     /// </summary>
     public IEnumerator LoadAssets(string chapterId)
     {
@@ -23,20 +23,8 @@ public class AssetBundleLoader
                 {
                     throw new Exception("No bundle for chapter: " + chapterId);
                 }
-                return ObservableWWW.LoadFromCacheOrDownload(url);
+                return dataPipeline.LoadAssetBundleFromURL(url);
             })
-            .SelectMany(assetBundle => assetBundle.LoadAllAssetsAsync().AsAsyncOperationObservable().Select(request =>
-            {
-                foreach (var asset in request.allAssets)
-                {
-                    if (!datastore.store.ContainsKey(asset.name))
-                    {
-                        datastore.store.Add(asset.name, asset);
-                    }
-                }
-                datastore.bundles[assetBundle.name] = assetBundle;
-                return assetBundle;
-            }))
             .ToYieldInstruction();
     }
 }

@@ -27,11 +27,6 @@ public class CardTests
         return GameObject.GetRootGameObjects().Where(r => r.activeInHierarchy).SelectMany(r => r.GetComponentsInChildren<T>(inactive));
     }
 
-    static string[] Executed(Session game)
-    {
-        return game.Log.Where(l => l.Contains("Executed Card: ")).Select(l => l.Split(' ')[3]).ToArray();
-    }
-
     [Fact]
     public void Dialogue_ShowsSpeakerNameAndText_HintsWhenIdle_AndAChosenOptionJumpsAndIsSaved()
     {
@@ -52,7 +47,7 @@ public class CardTests
         screen = game.Do("click closeButton", "click choiceTemplate 1", "wait 1");
         Assert.Contains("dialogueBox/nameText: \"Theo (whispering)\"", screen);
         Assert.DoesNotContain("choiceTemplate", screen);
-        Assert.Equal(new[] { "a12", "1", "a14" }, Executed(game).Skip(11));
+        Assert.Equal(new[] { "a12", "1", "a14" }, game.Executed.Skip(11));
         Assert.Contains("\\\"a12\\\":\\\"1\\\"", game.Saved);
     }
 
@@ -124,7 +119,7 @@ public class CardTests
         game.Play();
         game.TapTo("a26");
         Assert.Equal(new[] { "a14", "a15", "talked", "a17", "a18", "name_ok", "a20", "a21", "asked", "a22", "gt", "a24", "a25", "lt", "a26" },
-            Executed(game).Take(15));
+            game.Executed.Take(15));
     }
 
     [Fact]
@@ -153,7 +148,7 @@ public class CardTests
         {
             using var game = new Session(playerJson: ResumeAt("a26", "{'player_name':'Ann','a12':'2'}"));
             game.Play();
-            Assert.Equal(new[] { "a26", "a27", "a28", "a29", "a30" }, Executed(game).Take(5));
+            Assert.Equal(new[] { "a26", "a27", "a28", "a29", "a30" }, game.Executed.Take(5));
             var at = new[] { "a26 SetBookProperty", "a27 Wait", "a28 Shake", "a29 ExitAnimation", "a30 StopMusic" }
                 .Select(card => frames["[log] Executed Card: " + card + "CardData"]).ToArray();
             Assert.All(at.Skip(1).Zip(at), pair => Assert.InRange(pair.First - pair.Second, 1, 3));

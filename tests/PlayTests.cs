@@ -13,11 +13,6 @@ public class PlayTests
         return new JObject { ["UserData"] = data, ["Inventory"] = inventory, ["VirtualCurrency"] = new JObject { ["GE"] = 10, ["KE"] = keys } }.ToString();
     }
 
-    internal static string[] Cards(Session game)
-    {
-        return game.Log.Where(l => l.Contains("Executed Card: ")).Select(l => l.Split("Executed Card: ")[1].Split(' ')[0]).ToArray();
-    }
-
     static JObject Book(Session game) { return JObject.Parse((string)JObject.Parse(game.Saved)["UserData"]["book1"]["Value"]); }
 
     [Fact]
@@ -41,8 +36,8 @@ public class PlayTests
         game.Do("click assetButtonTemplate", "click doneButton", "click outfitButtonTemplate", "click selectionButton");
         game.TapTo("a39");
         var end = game.Do("tap", "tap");
-        Assert.Equal(new[] { "a01", "a02", "a03", "a04", "a05", "a06", "a07", "a08", "a09" }, Cards(game).Take(9));
-        Assert.Equal("a39", Cards(game).Last());
+        Assert.Equal(new[] { "a01", "a02", "a03", "a04", "a05", "a06", "a07", "a08", "a09" }, game.Executed.Take(9));
+        Assert.Equal("a39", game.Executed.Last());
         Assert.Contains("book1_ch1", JObject.Parse(game.Saved)["Completed"].Values<string>());
         Assert.True((bool)Book(game)["currentChapterFinished"]);
         Assert.Contains("bookCatalogueUI/contentPanel", end);
@@ -61,7 +56,7 @@ public class PlayTests
         Assert.DoesNotContain("gameOverlayUI", home);
         Assert.Contains("bookCatalogueUI/contentPanel", home);
         Assert.Contains("chapterLoadModalUI/playChapterButton/Text: \"Play\"", home);
-        Assert.Equal("a06", Cards(game).Last());
+        Assert.Equal("a06", game.Executed.Last());
     }
 
     [Fact]
@@ -70,7 +65,7 @@ public class PlayTests
         using var game = new Session(playerJson: Reader("{'currentChapter':'book1_ch1','properties':{'player_name':'Ann'}}", "{'id':'book1_ch1','currentCard':'a39'}"));
         game.Play();
         var picker = game.Do("tap");
-        Assert.Equal(new[] { "a39" }, Cards(game));
+        Assert.Equal(new[] { "a39" }, game.Executed);
         Assert.Contains("playChapterButton/Text: \"Play\"", picker);
         Assert.Contains("playChapterButton/Text: \"Locked\"", game.Do("scroll carousel 0"));
         game.Do("scroll carousel 1", "click playChapterButton", "wait 4");
@@ -91,7 +86,7 @@ public class PlayTests
         Assert.True(game.Logged("restart book"));
         Assert.Equal(1, (int)JObject.Parse(game.Saved)["Restarts"]["book1"]);
         Assert.Equal("Ann", (string)Book(game)["properties"]["player_name"]);
-        Assert.Equal("a01", Cards(game).First());
+        Assert.Equal("a01", game.Executed.First());
     }
 
     [Fact]
@@ -107,7 +102,7 @@ public class PlayTests
         }
         using var resumed = new Session(playerJson: Reader(book, "{'id':'book1_ch2','currentCard':'b03'}", owned: "book1_ch2"));
         resumed.Play();
-        Assert.Equal("b03", Cards(resumed).First());
+        Assert.Equal("b03", resumed.Executed.First());
         Assert.False(resumed.Logged("Advertisement shown"));
     }
 }

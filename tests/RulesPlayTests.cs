@@ -68,7 +68,7 @@ public class RulesPlayTests
     {
         using var game = new Session(playerJson: PlayTests.Reader("{'currentChapter':'book1_ch1','properties':{'player_name':'Ann'}}", chapter));
         game.Play();
-        return PlayTests.Cards(game).First() + (game.Logged("[error] Unable to find current card") ? " (not found)" : "");
+        return game.Executed.First() + (game.Logged("[error] Unable to find current card") ? " (not found)" : "");
     }
 
     [Fact]

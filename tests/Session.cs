@@ -39,6 +39,9 @@ public sealed class Session : IDisposable
 
     public bool Logged(string text) { return Log.Any(line => line.Contains(text)); }
 
+    /// <summary>The ids of the cards run so far, in order.</summary>
+    public string[] Executed => Log.Where(l => l.Contains("Executed Card: ")).Select(l => l.Split("Executed Card: ")[1].Split(' ')[0]).ToArray();
+
     /// <summary>Taps until the card has run (at most 80 taps).</summary>
     public string TapTo(string cardId)
     {

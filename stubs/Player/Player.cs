@@ -62,7 +62,6 @@ public class Player
     {
         var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return string.Empty;
-        string output = string.Empty;
         switch (words[0])
         {
             case "quit": return null;
@@ -91,7 +90,7 @@ public class Player
             default: return "unknown command " + words[0] + "\n";
         }
         FrameLoop.RunSeconds(1);
-        return output;
+        return string.Empty;
     }
 
     static string Plain(string name) { return name.Replace("(Clone)", string.Empty); }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's player loop (not served by any registry here): one thread, one frame
-// loop with fixed game time, lifecycle calls, coroutines and scheduled callbacks; with Time, Input, Screen,
+// loop with fixed game time, lifecycle calls, coroutines and scheduled callbacks; with Input, Screen,
 // PlayerPrefs and Debug.
 using System.Collections;
 using System.Collections.Generic;
@@ -68,11 +68,6 @@ namespace UnityEngine
             routines.Add(c);
             c.Advance();
             return c;
-        }
-
-        public static void StopCoroutine(Coroutine c)
-        {
-            if (c != null) c.Finish();
         }
 
         internal static void StopCoroutines(MonoBehaviour owner)
@@ -173,12 +168,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal float seconds;
-        public WaitForSeconds(float seconds) { this.seconds = seconds; }
-    }
-
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; protected set; }
@@ -199,7 +188,6 @@ namespace UnityEngine
         internal bool done;
         object waitingOn;
         int readyFrame;
-        float readyTime;
 
         internal bool Ready()
         {
@@ -207,7 +195,6 @@ namespace UnityEngine
             {
                 case Coroutine c: return c.done;
                 case AsyncOperation op: return op.isDone;
-                case WaitForSeconds _: return FrameLoop.Now >= readyTime - 0.0001f;
                 default: return FrameLoop.Frame >= readyFrame;
             }
         }
@@ -231,20 +218,12 @@ namespace UnityEngine
                 if (current is IEnumerator nested) { stack.Push(nested); continue; }
                 waitingOn = current;
                 readyFrame = FrameLoop.Frame + 1;
-                if (current is WaitForSeconds w) readyTime = FrameLoop.Now + w.seconds;
                 if (Ready() && (current is Coroutine || current is AsyncOperation)) continue;
                 return;
             }
         }
 
         internal void Finish() { done = true; stack.Clear(); }
-    }
-
-    public static class Time
-    {
-        public static float deltaTime => FrameLoop.DeltaTime;
-        public static float time => FrameLoop.Now;
-        public static int frameCount => FrameLoop.Frame;
     }
 
     public static class Input
@@ -266,9 +245,7 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { values[key] = value; }
         public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
         public static void SetString(string key, string value) { values[key] = value; }
-        public static bool HasKey(string key) { return values.ContainsKey(key); }
         public static void DeleteAll() { values.Clear(); }
-        public static void Save() { }
     }
 
     public static class Debug
@@ -282,8 +259,6 @@ namespace UnityEngine
         }
 
         public static void Log(object message) { Write("[log] " + message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
-        public static void LogWarning(object message) { Write("[warning] " + message); }
         public static void LogError(object message) { Write("[error] " + message); }
         public static void LogException(Exception exception) { Write("[error] " + exception.GetType().Name + ": " + exception.Message); }
     }

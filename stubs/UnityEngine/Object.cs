@@ -17,8 +17,6 @@ namespace UnityEngine
         string objectName;
         public virtual string name { get { return objectName; } set { objectName = value; } }
 
-        public int GetInstanceID() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
-
         public static bool operator ==(Object a, Object b)
         {
             bool aNull = a is null || a.destroyed, bNull = b is null || b.destroyed;
@@ -27,10 +25,8 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public static implicit operator bool(Object o) { return o != null; }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && destroyed; }
-        public override int GetHashCode() { return GetInstanceID(); }
+        public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
         public override string ToString() { return name + " (" + GetType().Name + ")"; }
-
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static void Destroy(Object obj)
         {
@@ -205,8 +201,6 @@ namespace UnityEngine
             destroyed = true;
             Destroyed?.Invoke();
         }
-
-        public static GameObject Find(string name) { return roots.FirstOrDefault(r => r.name == name && r.activeInHierarchy); }
     }
 
     public class Component : Object
@@ -239,18 +233,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
-        public Transform Find(string name) { return children.FirstOrDefault(c => c.name == name); }
-        public int GetSiblingIndex() { return parentTransform is null ? 0 : parentTransform.children.IndexOf(this); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform is null) return;
-            var list = parentTransform.children;
-            list.Remove(this);
-            list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
-        }
 
         public void SetParent(Transform parent, bool worldPositionStays = true)
         {
@@ -271,7 +253,7 @@ namespace UnityEngine
         {
             localPosition = from.localPosition;
             localScale = from.localScale;
-            if (this is RectTransform r && from is RectTransform f) { r.sizeDelta = f.sizeDelta; r.pivot = f.pivot; }
+            if (this is RectTransform r && from is RectTransform f) r.sizeDelta = f.sizeDelta;
         }
 
         void ChildrenChanged()
@@ -284,13 +266,12 @@ namespace UnityEngine
     public sealed class RectTransform : Transform
     {
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
-        public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 anchoredPosition
         {
             get { return new Vector2(localPosition.x, localPosition.y); }
             set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
         }
-        public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);
+        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
     }
 
     public class Behaviour : Component
@@ -360,8 +341,6 @@ namespace UnityEngine
             return FrameLoop.StartCoroutine(routine, this);
         }
 
-        public void StopCoroutine(Coroutine routine) { FrameLoop.StopCoroutine(routine); }
-        public void StopAllCoroutines() { FrameLoop.StopCoroutines(this); }
     }
 
     /// <summary>
