@@ -7,12 +7,12 @@ using UnityEngine;
 public class CardTests
 {
     /// <summary>A reader's data saved at a card of chapter 1 (book properties as JSON), so play resumes there.</summary>
-    internal static string ResumeAt(string card, string properties = "{'player_name':'Ann'}", string owned = null)
+    internal static string ResumeAt(string card, string properties = "{'player_name':'Ann'}", string owned = null, int gems = 10)
     {
         return JsonConvert.SerializeObject(new
         {
             DataVersion = 1,
-            VirtualCurrency = new { GE = 10, KE = 1 },
+            VirtualCurrency = new { GE = gems, KE = 1 },
             ReadOnlyData = owned == null ? null : new Dictionary<string, object> { [owned] = new { Value = "1" } },
             UserData = new Dictionary<string, object>
             {

@@ -51,7 +51,7 @@ public class CharacterTests
     }
 
     [Fact]
-    public void OutfitChoice_PreviewsEachOutfit_UpsellsAnUnownedPaidOne_SavesTheChoice_AndAnOwnedOneJumps()
+    public void OutfitChoice_PreviewsEachOutfit_UpsellsAnUnownedPaidOne_SavesTheChoice_BuysOneTheGemsCover_AndAnOwnedOneJumps()
     {
         using (var game = new Session(playerJson: CardTests.ResumeAt("a35")))
         {
@@ -68,6 +68,16 @@ public class CharacterTests
             Assert.Contains("narrationUI/text: \"Comfortable clothes for a long walk.\"", screen);
             Assert.Contains("\\\"a35\\\":\\\"Casual\\\"", game.Saved);
         }
+        using (var buyer = new Session(playerJson: CardTests.ResumeAt("a35", gems: 30)))
+        {
+            buyer.Play();
+            Assert.Contains("costPanel/Text: \"20\"", buyer.Do("click outfitButtonTemplate 2"));
+            var screen = buyer.Do("click selectionButton");
+            Assert.Contains("dialogueBox/text: \"Tomorrow I find my sister.\"", screen);
+            Assert.DoesNotContain("upsellUI", screen);
+            Assert.Contains("\"GE\": 10", buyer.Saved);
+            Assert.Contains("\"a35:Gala\"", buyer.Saved);
+        }
         using (var owner = new Session(playerJson: CardTests.ResumeAt("a35", owned: "a35:Gala")))
         {
             owner.Play();
@@ -76,6 +86,7 @@ public class CharacterTests
             Assert.Contains("dialogueBox/text: \"Tomorrow I find my sister.\"", screen);
             Assert.Contains("femaleRawConfig/shirtFront: texture=shirt_b", Player(screen));
             Assert.False(owner.Logged("Executed Card: a36 "));
+            Assert.Contains("\"GE\": 10", owner.Saved);
         }
     }
 

@@ -180,18 +180,36 @@ namespace PlayFab
                     account.Restarts[bookId] = account.Restarts.GetValueOrDefault(bookId) + 1;
                     break;
                 case "ValidateChoice":
-                    result = new JObject
+                    // Owned, or bought now with gems (GE) and recorded as owned, or what is short.
+                    var choice = (string)p["CardId"] + ":" + (string)p["ChoiceName"];
+                    var owns = account.ReadOnlyData.ContainsKey(choice);
+                    var price = owns ? 0 : ChoicePrice(chapterId, (string)p["CardId"], (string)p["ChoiceName"]);
+                    var gems = account.VirtualCurrency.GetValueOrDefault("GE");
+                    var buys = !owns && gems >= price;
+                    if (buys)
                     {
-                        ["ownsChoice"] = account.ReadOnlyData.ContainsKey((string)p["CardId"] + ":" + (string)p["ChoiceName"]),
-                        ["handledPurchase"] = false,
-                        ["amountNeeded"] = 0
-                    };
+                        account.VirtualCurrency["GE"] = gems - price;
+                        account.ReadOnlyData[choice] = new UserDataRecord { Value = price.ToString() };
+                    }
+                    result = new JObject { ["ownsChoice"] = owns, ["handledPurchase"] = buys, ["amountNeeded"] = owns || buys ? 0 : price - gems };
                     break;
                 default:
                     throw new Refused("CloudScriptNotFound: " + request.FunctionName);
             }
             Save(account);
             return new ExecuteCloudScriptResult { FunctionResult = result };
+        }
+
+        // A choice's price, from the chapter's manifest: the card's dialogue option by label, or its outfit choice by name.
+        static int ChoicePrice(string chapterId, string cardId, string choiceName)
+        {
+            var file = Path.Combine(TitleFolder, "chapters", chapterId ?? "", "manifest.json");
+            if (!File.Exists(file)) throw new Refused("InvalidChapter: " + chapterId);
+            var card = JObject.Parse(File.ReadAllText(file))["cards"]?.FirstOrDefault(c => (string)c["id"] == cardId);
+            var choice = card?["options"]?.FirstOrDefault(o => (string)o["label"] == choiceName)
+                ?? card?["choices"]?.FirstOrDefault(o => (string)o["name"] == choiceName)
+                ?? throw new Refused("InvalidChoice: " + cardId + ":" + choiceName);
+            return (int?)choice["price"] ?? 0;
         }
 
         // A chapter is free when it opens its book (order from title data bookCatalogueData), or when an item grants it.
