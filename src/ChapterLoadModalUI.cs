@@ -127,9 +127,8 @@ public class ChapterLoadModalUI : MonoBehaviour
             }
         });
 
-        // Subscribes again on every Setup, so subscriptions from earlier openings also keep
-        // reacting.
-        carousel.carouselIndex.Subscribe( carouselIndex =>
+        // Follows the index until this opening's picker closes.
+        var indexSubscription = carousel.carouselIndex.Subscribe( carouselIndex =>
         {
             // Indexes past the built panels are ignored. While panels are still being created this
             // skips every index.
@@ -226,6 +225,7 @@ public class ChapterLoadModalUI : MonoBehaviour
             .Merge(eventMessenger.EventStream<HomeButtonEvent>().Select(_ => (BookData)null))
             .Take(1).DoOnTerminate(() =>
                  {
+                    indexSubscription.Dispose();
                     this.canvasGroup.DOFade(0, 0.5f).OnComplete(() => {
                         this.gameObject.SetActive(false);
                      });

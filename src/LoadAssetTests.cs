@@ -154,16 +154,15 @@ public class LoadAssetTests : MonoBehaviour
                                                                                     return playfab.PurchaseChapterAccess(book.purchaseChapterState)
                                                                                                   .SelectMany(_result =>
                                                                                                   {
+                                                                                                      storyRenderer.HideBookCatalogue();
+                                                                                                      state.SetPlayerBookData(book, book.purchaseChapterState);
                                                                                                       if (book.runtimeData != null) {
                                                                                                           // The flag is cleared so the book is treated as
                                                                                                           // unfinished while this chapter plays.
                                                                                                           book.runtimeData.currentChapterFinished = false;
                                                                                                       }
-
-                                                                                                      storyRenderer.HideBookCatalogue();
-                                                                                                      state.SetPlayerBookData(book, book.purchaseChapterState);
                                                                                                       // initialized the pause
-                                                                                                      AudioListener.pause = (PlayerPrefs.GetInt("Audio", 1) == 1);
+                                                                                                      AudioListener.pause = (PlayerPrefs.GetInt("Audio", 1) == 0);
 
 
                                                                                                       // The loading screen is shown while the chapter

@@ -60,18 +60,20 @@ public class PlayTests
     }
 
     [Fact]
-    public void NextChapter_AfterTheFinishTheNextIsSelectedAndPlayable_TheFirstIsLocked()
+    public void NextChapter_AfterTheFinishTheNextIsSelectedAndPlayable_TheFirstIsLocked_AndTheSliderKeepsTheProgress()
     {
         using var game = new Session(playerJson: Reader("{'currentChapter':'book1_ch1','properties':{'player_name':'Ann'}}", "{'id':'book1_ch1','currentCard':'a39'}"));
         game.Play();
         var picker = game.Do("tap");
         Assert.Equal(new[] { "a39" }, game.Executed);
         Assert.Contains("playChapterButton/Text: \"Play\"", picker);
+        Assert.Contains("chapterSelectionTemplate/Slider: slider=0.67", picker);
         Assert.Contains("playChapterButton/Text: \"Locked\"", game.Do("scroll carousel 0"));
         game.Do("scroll carousel 1", "click playChapterButton", "wait 4");
         Assert.True(game.Logged("Begin Loading: book1_ch2"));
         Assert.Equal(0, (int)JObject.Parse(game.Saved)["VirtualCurrency"]["KE"]);
         Assert.Contains("\"Good morning, Ann", game.TapTo("b04"));
+        Assert.Contains("chapterSelectionTemplate/Slider: slider=0.67", game.Do("click homeButton", "tap", "tap"));
     }
 
     [Fact]

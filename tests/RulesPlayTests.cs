@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using PlayFab.ClientModels;
+using UniRx;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -46,6 +47,20 @@ public class RulesPlayTests
         Assert.Equal("0:Locked", At(0));
         Field<RuntimePlayerData>(picker, "playerData").inventory.Add(new ItemInstance { CustomData = new Dictionary<string, string> { ["ChapterId"] = "book1_ch2" } });
         Assert.Equal("1:Play", Open("book1_ch1", true));
+    }
+
+    [Fact]
+    public void ChapterPicker_AClosedOpeningNoLongerFollowsTheIndex()
+    {
+        using var game = new Session();
+        var picker = Find<ChapterLoadModalUI>();
+        var single = new BookData { id = "one", chapters = new List<ChapterData> { new ChapterData { id = "one_ch1" } } };
+        FrameLoop.Post(() => picker.Setup(single).Subscribe());
+        game.Do("wait 1", "click backgroundPanel");
+        FrameLoop.Post(() => picker.Setup(Book(null, false)).Subscribe());
+        game.Do("wait 1", "scroll carousel 1");
+        Assert.Equal("Locked", picker.playChapterButton.GetComponentInChildren<Text>().text);
+        Assert.False(game.Logged("[error]"));
     }
 
     [Fact]

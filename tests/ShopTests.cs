@@ -52,23 +52,21 @@ public class ShopTests
     }
 
     [Fact]
-    public void AccountSettings_OpensAndCloses_AndItsAudioSwitchIsStoredAndReadAtAChapterStart()
+    public void AccountSettings_OpensAndCloses_AndItsAudioSwitchIsKeptBetweenStarts_OffPausesTheSoundAtAChapterStart()
     {
-        bool PauseAtStart(bool switchOff)
-        {
-            using var game = new Session();
-            var screen = game.Do("click settingsButton");
-            Assert.Contains("accountScreenUI/audioToggle/slider: slider=1", screen);
-            if (switchOff)
-            {
-                Assert.Contains("audioToggle/slider: slider=0", game.Do("click toggleButton"));
-                Assert.Equal(0, PlayerPrefs.GetInt("Audio", 1));
-            }
-            Assert.DoesNotContain("accountScreenUI", game.Do("click closeButton"));
-            game.Play();
-            Assert.True(game.Logged("Executed Card: a01 "));
-            return AudioListener.pause;
-        }
-        Assert.NotEqual(PauseAtStart(true), PauseAtStart(false));
+        using var game = new Session();
+        Assert.Contains("accountScreenUI/audioToggle/slider: slider=1", game.Do("click settingsButton"));
+        Assert.Contains("audioToggle/slider: slider=0", game.Do("click toggleButton"));
+        Assert.DoesNotContain("accountScreenUI", game.Do("click closeButton"));
+        game.Play();
+        Assert.True(game.Logged("Executed Card: a01 "));
+        Assert.True(AudioListener.pause);
+
+        new Player().StartGame();
+        Assert.Contains("accountScreenUI/audioToggle/slider: slider=0", game.Do("wait 2", "click settingsButton"));
+        Assert.Contains("audioToggle/slider: slider=1", game.Do("click toggleButton"));
+        game.Do("click closeButton");
+        game.Play();
+        Assert.False(AudioListener.pause);
     }
 }

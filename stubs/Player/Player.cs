@@ -52,6 +52,7 @@ public class Player
     {
         var context = installer.gameObject.AddComponent<SceneContext>();
         context.Installers.Add(installer);
+        PlayerPrefs.Load(System.IO.Path.Combine(PlayFab.PlayFabSettings.DataFolder, "playerprefs.json"));
         context.Run();
         scene.SetActive(true);
         FrameLoop.RunSeconds(1);
@@ -124,7 +125,7 @@ public class Player
                 case Slider s: shown.Append(" slider=" + s.value.ToString("0.##", CultureInfo.InvariantCulture)); break;
                 case Button b: shown.Append(b.interactable ? " [button]" : " [button, not interactable]"); break;
                 case InputField f: shown.Append(" input=\"" + f.text + "\""); break;
-                case AudioSource a when a.isPlaying: shown.Append(" playing=" + a.clip?.name); break;
+                case AudioSource a when a.isPlaying: shown.Append(" playing=" + a.clip?.name + (AudioListener.pause ? " (paused)" : "")); break;
             }
         }
         if (shown.Length > 0) text.Append(path).Append(':').Append(shown).Append('\n');

@@ -5,7 +5,7 @@ namespace UnityEngine.Purchasing
 {
     public class Product { public string id; public string receipt; }
 
-    public enum PurchaseFailureReason { PaymentDeclined, UserCancelled, Unknown }
+    public enum PurchaseFailureReason { PaymentDeclined }
 
     public static class AppStore
     {

@@ -102,8 +102,6 @@ namespace UnityEngine
             FrameLoop.Post(Load);
         }
 
-        public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
-
         void Load()
         {
             var path = url != null && url.StartsWith("file://") ? new Uri(url).LocalPath : url;

@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine's player loop (not served by any registry here): one thread, one frame
 // loop with fixed game time, lifecycle calls, coroutines and scheduled callbacks; with Input, Screen,
-// PlayerPrefs and Debug.
+// PlayerPrefs (kept in a file) and Debug.
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json;
 
 namespace UnityEngine
 {
@@ -160,7 +162,7 @@ namespace UnityEngine
             scheduled.Clear(); everyFrame.Clear(); everyFixedFrame.Clear(); routines.Clear();
             behaviours.Clear(); toStart.Clear(); toDestroy.Clear();
             GameObject.roots.Clear();
-            PlayerPrefs.DeleteAll();
+            PlayerPrefs.Load(null);
             tapPending = tapNow = false;
             inputs.Clear();
         }
@@ -237,15 +239,33 @@ namespace UnityEngine
         public static int height { get; set; } = 1334;
     }
 
+    /// <summary>Kept in a file between starts, as the engine keeps them: Load reads it, each change writes it.</summary>
     public static class PlayerPrefs
     {
         static readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        static string file;
 
         public static int GetInt(string key, int defaultValue = 0) { return values.TryGetValue(key, out var v) && v is int i ? i : defaultValue; }
-        public static void SetInt(string key, int value) { values[key] = value; }
+        public static void SetInt(string key, int value) { values[key] = value; Save(); }
         public static string GetString(string key, string defaultValue = "") { return values.TryGetValue(key, out var v) && v is string s ? s : defaultValue; }
-        public static void SetString(string key, string value) { values[key] = value; }
-        public static void DeleteAll() { values.Clear(); }
+        public static void SetString(string key, string value) { values[key] = value; Save(); }
+
+        /// <summary>Forgets the values in memory and reads them from the file, if any.</summary>
+        public static void Load(string path)
+        {
+            values.Clear();
+            file = path;
+            if (!File.Exists(path)) return;
+            foreach (var kv in JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(path)))
+                values[kv.Key] = kv.Value is long l ? (int)l : kv.Value;
+        }
+
+        static void Save()
+        {
+            if (file == null) return;
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, JsonConvert.SerializeObject(values));
+        }
     }
 
     public static class Debug

@@ -53,8 +53,6 @@ namespace Zenject
             return binder;
         }
 
-        public T Resolve<T>() => (T)Resolve(typeof(T), null, null);
-
         public T Instantiate<T>(params object[] args) => (T)Instantiate(typeof(T), args);
 
         /// <summary>A new object of a plain class: constructor parameters, then [Inject] fields and methods.</summary>
