@@ -97,7 +97,8 @@ public class ChapterPlayer
 
                                 observer.OnCompleted();
 
-                                return cards[cards.Count - 1];
+                                // No card is run after the finish, and the empty pass ends the repeat.
+                                return null;
                             }
                             else
                             {
@@ -106,6 +107,7 @@ public class ChapterPlayer
 
                             return cards[index];
                         })
+                        .Where(card => card != null)
                         .SelectMany(card =>
                         {
                             var cardPlayer = cardPlayers[card.GetType()];
@@ -153,9 +155,8 @@ public class ChapterPlayer
 
             if (nextCard.Result.HasValue)
             {
-                // The loop's i++ then runs, so play resumes at the card after the jump target. A
-                // jump to 5 runs card 6 next.
-                i = nextCard.Result.Value;
+                // One less, since the loop's i++ then runs: a jump to 5 runs card 5 next.
+                i = nextCard.Result.Value - 1;
             }
         }
 

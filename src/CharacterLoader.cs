@@ -158,6 +158,7 @@ public partial class CharacterLoader : MonoBehaviour
         this.sprites.Add("BodyShadows", bodyShadows);
         this.sprites.Add("BodyShadow", bodyShadows);
         this.sprites.Add("BodyHighlights", bodyHighlights);
+        this.sprites.Add("BodyHighlight", bodyHighlights);
         this.sprites.Add("BodyGradient", bodyGradient);
 
         this.sprites.Add("HeadBase", headBase);
@@ -166,6 +167,7 @@ public partial class CharacterLoader : MonoBehaviour
         this.sprites.Add("HeadShadows", headShadow);
         this.sprites.Add("HeadBlush", headBlush);
         this.sprites.Add("HeadHighlights", headHighlight);
+        this.sprites.Add("HeadHighlight", headHighlight);
         this.sprites.Add("HeadRimlight", headRimlight);
         this.sprites.Add("HeadRimlights", headRimlight);
         this.sprites.Add("HeadFacialHair", headFacialHair);
@@ -275,7 +277,7 @@ public partial class CharacterLoader : MonoBehaviour
         if (eyes != null)
         {
             LoadFiles(eyes.files, string.Empty, predicateMap["Eyes"], SetExpression);
-            SetSprite("Eyes", expressions["EyesNeutral"]);
+            if (expressions.ContainsKey("EyesNeutral")) SetSprite("Eyes", expressions["EyesNeutral"]);
         }
 
         if (nose != null)
@@ -286,7 +288,7 @@ public partial class CharacterLoader : MonoBehaviour
         if (mouth != null)
         {
             LoadFiles(mouth.files, string.Empty, predicateMap["Mouth"], SetExpression);
-            SetSprite("Mouth", expressions["MouthNeutral"]);
+            if (expressions.ContainsKey("MouthNeutral")) SetSprite("Mouth", expressions["MouthNeutral"]);
         }
 
         if (earrings != null)

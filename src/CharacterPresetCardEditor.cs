@@ -17,12 +17,10 @@ public class CharacterPresetCardEditor : CardPlayer
     /// </summary>
     private void AssignOutfit(CharacterData character, AssetData asset)
     {
-        // Creates a "default" set only when none exists; the lookup below uses a different key and
-        // throws if that set is absent.
-        character.clothingSets = character.clothingSets ?? new Dictionary<string, Dictionary<string, string>>
-            {
-                { "default", new Dictionary<string, string>() }
-            };
+        // Creates the default set, under the key the lookup below uses, when the character lacks it.
+        character.clothingSets = character.clothingSets ?? new Dictionary<string, Dictionary<string, string>>();
+        if (!character.clothingSets.ContainsKey("-L031c_-H4eapwjRY-OQ"))
+            character.clothingSets.Add("-L031c_-H4eapwjRY-OQ", new Dictionary<string, string> { { "name", "default" } });
         var type = asset.categories[1];
        
         switch (type)
@@ -141,7 +139,7 @@ public class CharacterPresetCardEditor : CardPlayer
         characterData.FaceDeco = characterData.FaceDeco ?? dataChar.FaceDeco;
         characterData.Nose = characterData.Nose ?? dataChar.Nose;
         
-        characterData.colorSet = characterData.colorSets ?? dataChar.colorSet;
+        characterData.colorSet = characterData.colorSet ?? characterData.colorSets ?? dataChar.colorSet;
         
         Debug.Log(JsonConvert.SerializeObject(characterData));
         // Render failures are logged and the card continues, so the preset screens still appear.

@@ -28,8 +28,8 @@ public class OutfitChoiceData {
     [OnDeserialized]
     void OnDeserialized(StreamingContext context)
     {
-		// Each leftover key/value becomes outfits[key] = value as text; if the JSON held no extra
-		// keys this dictionary may be null and ToDictionary would throw.
-		outfits = _additionalData.ToDictionary(p=> p.Key, p=>p.Value.ToString());
+		// Each leftover key/value becomes outfits[key] = value as text; with no extra keys the
+		// outfit is empty.
+		outfits = _additionalData?.ToDictionary(p=> p.Key, p=>p.Value.ToString()) ?? new Dictionary<string, string>();
     }
 }

@@ -41,7 +41,7 @@ public class ChooseOutfitCardPlayer : CardPlayer
                 // Copying keeps later changes to result.outfits from altering the stored outfit.
                 playerCharacter.clothingSets[cardData.id] =  new Dictionary<string, string>(result.outfits); //a deep copy of results
                 storyRenderer.AddOutfitToCharacter("PLAYER_CHARACTER", cardData.id, playerCharacter.clothingSets[cardData.id]);
-                eventMessenger.OutfitChoice(gameState.BookData, card.id, playerCharacter, result.outfits["name"]);
+                eventMessenger.OutfitChoice(gameState.BookData, card.id, playerCharacter, result.name);
 
                 int jumpIndex = -1;
                 // An unknown or empty label continues to the next card instead of jumping.

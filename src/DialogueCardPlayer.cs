@@ -33,8 +33,8 @@ public class DialogueCardPlayer : CardPlayer
     /// </summary>
     IObservable<Unit> ShouldHide(DialogueCardData dialogue, int index)
     {
-        var next = datastore.manifestData.Cards[index];
-        if (next.GetType() == typeof(DialogueCardData))
+        var next = index < datastore.manifestData.Cards.Count ? datastore.manifestData.Cards[index] : null;
+        if (next?.GetType() == typeof(DialogueCardData))
         {
             var nextDialogue = next as DialogueCardData;
 
@@ -80,7 +80,7 @@ public class DialogueCardPlayer : CardPlayer
         // property must exist before such a card.
         var name = dialogue.character == "PLAYER_CHARACTER" ? gameState.BookData.runtimeData.properties["player_name"] : character.name;
 
-        var dialogueText = dialogue.dialogue.Replace("[playername]", gameState.BookData.runtimeData.properties["player_name"]);
+        var dialogueText = dialogue.dialogue.Contains("[playername]") ? dialogue.dialogue.Replace("[playername]", gameState.BookData.runtimeData.properties["player_name"]) : dialogue.dialogue;
 
         var jumpTo = storyRenderer.DisplayDialogue(card.id, dialogueText, dialogue.options, string.IsNullOrEmpty(dialogue.nameOverride) ? name : dialogue.nameOverride, dialogue.transitionTime)
                           .Take(1)

@@ -19,8 +19,7 @@ public class GotoCardPlayer : CardPlayer
 
         try
         {
-            // A missing property throws and is only logged, so the observer gets no value and no
-            // completion.
+            // A missing property throws; it is logged and the test counts as failed.
             var propertyValue = gameState.BookData.runtimeData.properties[gotoCard.property];
             var passCondition = false;
             var condition = gotoCard.condition;
@@ -72,6 +71,8 @@ public class GotoCardPlayer : CardPlayer
         }catch(Exception e)
         {
             Debug.LogError(e);
+            observer.OnNext(null);
+            observer.OnCompleted();
         }
     }
 }

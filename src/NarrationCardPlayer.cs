@@ -20,9 +20,9 @@ public class NarrationCardPlayer : CardPlayer
     /// </summary>
     IObservable<Unit> ShouldHide(int index)
     {
-        // The next index must exist; a narration card at the very end would throw here.
-        var next = datastore.manifestData.Cards[index];
-        if (next.GetType() != typeof(NarrationCardData))
+        // Past the last card there is no next card, and the box closes.
+        var next = index < datastore.manifestData.Cards.Count ? datastore.manifestData.Cards[index] : null;
+        if (next?.GetType() != typeof(NarrationCardData))
         {
             return storyRenderer.HideNarration(0.2f);
         }

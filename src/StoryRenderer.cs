@@ -217,7 +217,7 @@ public class StoryRenderer : MonoBehaviour
                 animationSequence.Append(character.transform.DOScale(Vector3.zero, transitionTime));
                 animationSequence.OnComplete(() =>
                 {
-                    characters[name].gameObject.SetActive(false);
+                    character.gameObject.SetActive(false);
                     observer.OnNext(Unit.Default);
                     observer.OnCompleted();
                 }

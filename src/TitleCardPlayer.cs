@@ -23,8 +23,8 @@ public class TitleCardPlayer : CardPlayer
     /// </summary>
     IObservable<Unit> ShouldHide(int index)
     {
-        var next = datastore.manifestData.Cards[index];
-        if (next.GetType() != typeof(TitleCardData))
+        var next = index < datastore.manifestData.Cards.Count ? datastore.manifestData.Cards[index] : null;
+        if (next?.GetType() != typeof(TitleCardData))
         {
             return storyRenderer.HideNarration(0.2f);
         }

@@ -49,6 +49,9 @@ public class CardTests
         Assert.DoesNotContain("choiceTemplate", screen);
         Assert.Equal(new[] { "a12", "1", "a14" }, game.Executed.Skip(11));
         Assert.Contains("\\\"a12\\\":\\\"1\\\"", game.Saved);
+
+        using var nameless = new Session(playerJson: ResumeAt("a10", "{}"));
+        Assert.Contains("dialogueBox/text: \"It has no stamp.\"", nameless.Do("click chapterSelectionTemplate", "click playChapterButton", "wait 6"));
     }
 
     [Fact]

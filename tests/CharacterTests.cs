@@ -47,7 +47,7 @@ public class CharacterTests
         game.Do("wait 1");
         Assert.Contains("\\\"Hair\\\":\\\"hair_b\\\"", game.Saved);
         Assert.Contains("\\\"Hair\\\":{\\\"Base\\\":\\\"#1C1C1C\\\"}", game.Saved);
-        Assert.Contains("\\\"Body\\\":{\\\"Base\\\":\\\"#F1C27D\\\"}", game.Saved);
+        Assert.Contains("\\\"Body\\\":{\\\"Base\\\":\\\"#8D5524\\\"}", game.Saved);
     }
 
     [Fact]

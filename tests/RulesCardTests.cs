@@ -53,12 +53,13 @@ public class RulesCardTests
     [Fact]
     public void GotoCardPlayer_JumpsWhenTheTestPasses_ComparesNumbersAsNumbers_AndFailsOnAMissingLabel()
     {
-        Assert.Equal(new[] { "g1", "2", "L1", "g2", "yes2", "L2", "g3", "8", "L3", "g4", "yes4", "L4", "g5", "nowhere" },
+        Assert.Equal(new[] { "g1", "2", "L1", "g2", "yes2", "L2", "g3", "8", "L3", "g4", "yes4", "L4", "g0", "yes0", "L0", "g5", "nowhere" },
             Play("{'s':'x','n':'10'}",
                 Goto("g1", "s", "is", "x", "L1"), Wait("no1"), Label("L1"),
                 Goto("g2", "s", "is not", "x", "L2"), Wait("yes2"), Label("L2"),
                 Goto("g3", "n", "is greater than", "9", "L3"), Wait("no3"), Label("L3"),
                 Goto("g4", "n", "is less than", "9", "L4"), Wait("yes4"), Label("L4"),
+                Goto("g0", "unset", "is", "x", "L0"), Wait("yes0"), Label("L0"),
                 Goto("g5", "s", "is", "x", "nowhere"), Wait("no5"), Label("end")));
     }
 
@@ -128,6 +129,11 @@ public class RulesCardTests
         Assert.Equal("eyes_a_happy mouth_smile", Drawn("eyes", "mouth"));
         loader.SetEyeExpressionSet(null);
         Assert.Equal("eyes_a_neutral", Drawn("eyes"));
+
+        store.manifestData.assets["eyes_h"] = JsonConvert.DeserializeObject<AssetData>("{uid:'eyes_h',files:{happy:{name:'eyes_a_happy.png',expression:['Happy']}}}");
+        var sleepy = UnityEngine.Object.Instantiate(prefab).GetComponent<CharacterLoader>();
+        sleepy.Construct(new EventMessenger(), store, JsonConvert.DeserializeObject<CharacterData>("{gender:'Female',Body:'body',Eyes:'eyes_h',Hair:'hair_a'}"));
+        Assert.Equal("hair_a", sleepy.GetComponentsInChildren<RawImage>(true).First(image => image.name == "hairFront").texture?.name);
     }
 
     [Fact]
