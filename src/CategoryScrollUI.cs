@@ -28,9 +28,9 @@ public class CategoryScrollUI : MonoBehaviour
                     chapterSelector.GetComponentInChildren<RawImage>().texture = image as Texture2D;
                 }
                 chapterSelector.GetComponentInChildren<Text>().text = book.name;
-                // Re-runs whenever chapterFinished changes. Note that runtimeData is dereferenced
-                // here before the null check inside.
-                book.runtimeData.chapterFinished.Subscribe((chapterFinished) =>
+                // Re-runs whenever chapterFinished changes; a book without runtime data keeps an
+                // empty slider.
+                book.runtimeData?.chapterFinished.Subscribe((chapterFinished) =>
                 {
                     float slider = 0;
                     if (book.runtimeData != null)

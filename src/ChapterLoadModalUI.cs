@@ -97,12 +97,12 @@ public class ChapterLoadModalUI : MonoBehaviour
                 if (!data.runtimeData.currentChapterFinished)
                 {
                     // index is 1-based here. An unfinished current chapter selects its own panel,
-                    // and a finished one selects the next.
+                    // and a finished one selects the next, or its own when it is the last.
                     this.carousel.carouselIndex.Value = index - 1;
                 }
                 else
                 {
-                    this.carousel.carouselIndex.Value = index;
+                    this.carousel.carouselIndex.Value = Math.Min(index, data.chapters.Count - 1);
                 }
             }
             panel.chapterNumber.text = "Chapter " + (index++);
@@ -117,7 +117,7 @@ public class ChapterLoadModalUI : MonoBehaviour
             
             if (nextChapter)
             {
-                this.carousel.carouselIndex.Value += 1;
+                this.carousel.carouselIndex.Value = Math.Min(this.carousel.carouselIndex.Value + 1, this.chapterModals.Count - 1);
             }
             else
             {

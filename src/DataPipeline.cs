@@ -154,13 +154,15 @@ public class DataPipeline
                 var assetCount = request.allAssets.Length;
                 for(var i = 0; i < assetCount; ++i) {
                     var asset = request.allAssets[i];
-                    // First asset with a name wins; later bundles do not overwrite it.
+                    // A later bundle's asset replaces an earlier one of the same name.
                     if(!datastore.store.ContainsKey(asset.name)) {
                         datastore.store.Add(asset.name, asset);
+                    } else {
+                        datastore.store[asset.name] = asset;
                     }
                 }            
-                // Add throws if a bundle with the same name is already registered.
-                datastore.bundles.Add(assetBundle.name, assetBundle);
+                // A bundle loaded again replaces the entry of the same name.
+                datastore.bundles[assetBundle.name] = assetBundle;
                 return assetBundle;
             });
         });
@@ -221,8 +223,7 @@ public class DataPipeline
         ).Select(
             (e) => {
                 Debug.Log("Loaded Player Data");
-                // If deserialising fails, chapterData stays null and null is still passed to game
-                // state.
+                // If deserialising fails, the chapter starts with fresh data, as with none stored.
                 if(e.Data.ContainsKey(chapterId)) { //load stored data
                     try{
                         if(version == null || (version != null && e.DataVersion > version)) {                            
@@ -238,7 +239,7 @@ public class DataPipeline
                         id = chapterId
                     };
                 }
-                gameState.SetPlayerChapterData(chapterData);
+                gameState.SetPlayerChapterData(chapterData ?? new RuntimeChapterData() { id = chapterId });
                 return true;
             }
         );
@@ -258,14 +259,15 @@ public class DataPipeline
 	}
 
 	public IObservable<bool> LoadChapterManifest() {
-		// Needs the chapter bundle loaded so "manifest" is in the store; on failure the old
-		// manifest stays.
+		// Needs the chapter bundle loaded so "manifest" is in the store; a failure is logged and
+		// ends the chapter's loading.
 		try {
 			datastore.manifestData = JsonConvert.DeserializeObject<ManifestData>(
 				((TextAsset)datastore.store["manifest"]).text
 			);	
 		} catch(Exception e) {
 			Debug.LogException(e);
+			throw;
 		}
 
 		// Completes without a value.

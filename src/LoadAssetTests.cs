@@ -82,9 +82,9 @@ public class LoadAssetTests : MonoBehaviour
 	/// </summary>
 	public IEnumerator PlayChapter(string chapterId, int startingIndex, IObserver<Unit> observer){
 
-        storyRenderer.HideLoadingScreen(1.0f)
-                     .Delay(System.TimeSpan.FromSeconds(2))
-                     .Subscribe();
+        Observable.ReturnUnit().Delay(System.TimeSpan.FromSeconds(2))
+                  .SelectMany(_ => storyRenderer.HideLoadingScreen(1.0f))
+                  .Subscribe();
 
 		// Start playing the chapter.
         yield return asyncProcessor.StartCoroutine(player.PlayChapter(chapterId, startingIndex));
@@ -103,7 +103,7 @@ public class LoadAssetTests : MonoBehaviour
 
 
         storyRenderer.ActivateGameOverlayUI();
-        var hidingLoading = storyRenderer.HideLoadingScreen(1.0f).Delay(System.TimeSpan.FromSeconds(2));
+        var hidingLoading = Observable.ReturnUnit().Delay(System.TimeSpan.FromSeconds(2)).SelectMany(_ => storyRenderer.HideLoadingScreen(1.0f));
 
         return hidingLoading.SelectMany(
                     (_) => player.PlayChapterObservable(chapterId, startIndex))
@@ -123,8 +123,10 @@ public class LoadAssetTests : MonoBehaviour
 
 	// Use this for initialization
 	private void Start () {
-		// Runs again on every login event, building another catalogue pipeline each time.
+		// Runs again on every login event, building another catalogue pipeline each time, until
+		// this object is destroyed.
 		playfab.EventStream<LoginEvent>()
+               .TakeUntilDestroy(this.gameObject)
                .Subscribe(_ => {
                    // Inventory loading is not awaited by the steps below.
                    datapipeline.LoadUserInventoryData();
@@ -227,6 +229,16 @@ public class LoadAssetTests : MonoBehaviour
                                                                                                                                      eventMessenger.DisplayChapterModal(book);
                                                                                                                                      ClearRuntimeData();
                                                                                                                                  });
+                                                                                                 })
+                                                                                                 .Catch((Exception err) =>
+                                                                                                 {
+                                                                                                     // A failed pick is logged and the catalogue comes back, so
+                                                                                                     // the reader can pick again.
+                                                                                                     Debug.LogException(err);
+                                                                                                     storyRenderer.HideLoadingScreen(0).Subscribe();
+                                                                                                     storyRenderer.ShowBookCatalogue();
+                                                                                                     ClearRuntimeData();
+                                                                                                     return Observable.Empty<Unit>();
                                                                                                  });
                                                                                 });
                                  return showBookCatalogueObservable;

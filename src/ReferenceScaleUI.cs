@@ -16,11 +16,11 @@ public class ReferenceScaleUI : MonoBehaviour {
     }
 
     void Start() {
-        // Recomputes the uniform scale only when the screen width changes. This subscription is
-        // not tied to this object's lifetime.
+        // Recomputes the uniform scale only when the screen width changes, until this object is
+        // destroyed.
         Observable.EveryFixedUpdate().Select(_update => {
             return Screen.width;
-        }).DistinctUntilChanged().Subscribe(width => {
+        }).DistinctUntilChanged().TakeUntilDestroy(this.gameObject).Subscribe(width => {
             Debug.Log(width);
             var scale = this.GetScale(width, Screen.height,
                 referenceScale, 0f);

@@ -34,7 +34,7 @@ public class SliderToggle : MonoBehaviour {
         // Snaps a dragged slider to on or off. Values of 0.5 and below round to 0, which means
         // off.
         this.slider.OnValueChangedAsObservable().Subscribe(val => {
-            this.toggle.Value = Mathf.RoundToInt(val) == 1;
+            this.toggle.SetValueAndForceNotify(Mathf.RoundToInt(val) == 1);
         });
     }
 }

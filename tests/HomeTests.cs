@@ -17,6 +17,9 @@ public class HomeTests
         Assert.Equal(2, Count(home, "chapterSelectionTemplate/Text: \"The Letter\""));
         Assert.Equal(2, Count(home, "chapterSelectionTemplate/RawImage: texture=book1"));
         Assert.Equal(2, Count(home, "chapterSelectionTemplate/Slider: slider=0.33"));
+
+        using var unread = new Session(playerJson: PlayTests.Reader("null"));
+        Assert.Contains("playChapterButton/Text: \"Play\"", unread.Do("click chapterSelectionTemplate"));
     }
 
     [Fact]

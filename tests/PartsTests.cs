@@ -71,6 +71,11 @@ public class PartsTests
             Screen.width = 1500;
             FrameLoop.Step();
             Assert.Equal(2f, scaler.transform.localScale.y, 4);
+            UnityEngine.Object.Destroy(scaler.gameObject);
+            FrameLoop.Step();
+            Screen.width = 750;
+            FrameLoop.Step();
+            Assert.Equal(2f, scaler.transform.localScale.y, 4);
             Assert.Equal(450f, item.GetComponent<LayoutElement>().preferredWidth);
 
             var toggle = Part<SliderToggle>("toggle");

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -74,6 +75,16 @@ public class PlayTests
         Assert.Equal(0, (int)JObject.Parse(game.Saved)["VirtualCurrency"]["KE"]);
         Assert.Contains("\"Good morning, Ann", game.TapTo("b04"));
         Assert.Contains("chapterSelectionTemplate/Slider: slider=0.67", game.Do("click homeButton", "tap", "tap"));
+
+        var title = RulesCardTests.CopyTitle();
+        Directory.Delete(Path.Combine(title, "chapters", "book1_ch2"), true);
+        using (var missing = new Session(title, playerJson: Reader("{'currentChapter':'book1_ch1','currentChapterFinished':true}")))
+        {
+            Assert.Contains("bookCatalogueUI/contentPanel", missing.Play());
+            Assert.True(missing.Logged("Couldn't open file"));
+            Assert.Contains("playChapterButton/Text: \"Play\"", missing.Do("click chapterSelectionTemplate"));
+        }
+        Directory.Delete(title, true);
     }
 
     [Fact]

@@ -19,18 +19,25 @@ public class RulesCardTests
         return "{type:'GotoCardEditor',id:'" + id + "',property:'" + property + "',logic:'" + logic + "',condition:'" + condition + "',label:'" + label + "'}";
     }
 
+    /// <summary>A temporary copy of stubs/Title; the caller deletes it.</summary>
+    internal static string CopyTitle()
+    {
+        var title = Path.Combine(Path.GetTempPath(), "game-tests-title-" + Guid.NewGuid().ToString("N"));
+        foreach (var file in Directory.GetFiles(Session.Title, "*", SearchOption.AllDirectories))
+        {
+            var copy = Path.Combine(title, Path.GetRelativePath(Session.Title, file));
+            Directory.CreateDirectory(Path.GetDirectoryName(copy));
+            File.Copy(file, copy);
+        }
+        return title;
+    }
+
     /// <summary>Plays chapter 1 of a temporary copy of stubs/Title whose cards are these; returns the ids of the cards run.</summary>
     static string[] Play(string properties, params string[] cards)
     {
-        var title = Path.Combine(Path.GetTempPath(), "game-tests-title-" + Guid.NewGuid().ToString("N"));
+        var title = CopyTitle();
         try
         {
-            foreach (var file in Directory.GetFiles(Session.Title, "*", SearchOption.AllDirectories))
-            {
-                var copy = Path.Combine(title, Path.GetRelativePath(Session.Title, file));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy);
-            }
             var manifest = JObject.Parse(File.ReadAllText(Path.Combine(Chapter1, "manifest.json")));
             manifest["cards"] = JArray.Parse("[" + string.Join(",", cards) + "]");
             File.WriteAllText(Path.Combine(title, "chapters", "book1_ch1", "manifest.json"), manifest.ToString());

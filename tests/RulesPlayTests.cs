@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using PlayFab.ClientModels;
 using UniRx;
 using UnityEngine;
@@ -92,5 +93,10 @@ public class RulesPlayTests
         Assert.Equal("a17", FirstCard("{'id':'book1_ch1','currentCard':'a17'}"));
         Assert.Equal("a01 (not found)", FirstCard("{'id':'book1_ch1','currentCard':'zz'}"));
         Assert.Equal("a01", FirstCard("{'id':'book1_ch1','currentCard':'a17','isFinished':true}"));
+        var unreadable = JObject.Parse(PlayTests.Reader("{'currentChapter':'book1_ch1'}"));
+        unreadable["UserData"]["book1_ch1"] = new JObject { ["Value"] = "{oops" };
+        using var game = new Session(playerJson: unreadable.ToString());
+        game.Play();
+        Assert.Equal("a01", game.Executed.FirstOrDefault());
     }
 }

@@ -115,6 +115,19 @@ namespace UniRx
         public static IObservable<T> DoOnTerminate<T>(this IObservable<T> source, Action onTerminate)
             => Make<T>(s => s.Listen(source, s.OnNext, e => { if (Try(s, onTerminate)) s.OnError(e); }, () => { if (Try(s, onTerminate)) s.OnCompleted(); }));
 
+        /// An error of that type goes on as the sequence the handler gives; other errors pass on.
+        public static IObservable<T> Catch<T, TException>(this IObservable<T> source, Func<TException, IObservable<T>> errorHandler)
+            where TException : Exception => Make<T>(s =>
+        {
+            var all = new CompositeDisposable();
+            all.Add(s.Listen(source, s.OnNext, e =>
+            {
+                if (!(e is TException error)) s.OnError(e);
+                else if (Try(s, () => errorHandler(error), out var next)) all.Add(s.Listen(next, s.OnNext));
+            }));
+            return all;
+        });
+
         /// Values and completion come that much game time later; an error at once.
         public static IObservable<T> Delay<T>(this IObservable<T> source, TimeSpan delay) => Make<T>(s =>
         {
