@@ -51,7 +51,8 @@ public class CardTests
         Assert.Contains("\\\"a12\\\":\\\"1\\\"", game.Saved);
 
         using var nameless = new Session(playerJson: ResumeAt("a10", "{}"));
-        Assert.Contains("dialogueBox/text: \"It has no stamp.\"", nameless.Do("click chapterSelectionTemplate", "click playChapterButton", "wait 6"));
+        nameless.Play();
+        Assert.Contains("dialogueBox/text: \"It has no stamp.\"", nameless.Do("wait 2"));
     }
 
     [Fact]
