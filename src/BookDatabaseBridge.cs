@@ -7,7 +7,7 @@ using UnityEngine;
 using Zenject;
 
 /// <summary>
-/// Bridge between plyafab calls to update UI and update user data.
+/// Bridge between PlayFab calls to update UI and update user data.
 /// </summary>
 public class BookDatabaseBridge
 {
@@ -134,28 +134,28 @@ public class BookDatabaseBridge
                               throw new System.Exception("No Book Data Found");
                           }
 
-                          RuntimeBookData bookdata = e.book.runtimeData;
+                          RuntimeBookData book = e.book.runtimeData;
                           // A record loaded without properties gets an empty dictionary here, so
                           // the choice can be stored.
-                          if (bookdata.properties == null) bookdata.properties = new Dictionary<string, string>();
+                          if (book.properties == null) book.properties = new Dictionary<string, string>();
 
-                          if (bookdata.properties.ContainsKey(e.cardId))
+                          if (book.properties.ContainsKey(e.cardId))
                           {
                             // Update Choice
-                            bookdata.properties[e.cardId] = e.choice;
+                            book.properties[e.cardId] = e.choice;
                           }
                           else
                           {
                             // Add Choice Data
-                            bookdata.properties.Add(e.cardId, e.choice);
+                            book.properties.Add(e.cardId, e.choice);
                           }
 
                           // Write to PlayFab
-                          string bookData = JsonConvert.SerializeObject(bookdata);
+                          string bookData = JsonConvert.SerializeObject(book);
                           playfab.SendUpdateUserData(new Dictionary<string, string>() { { e.book.id, bookData } })
                                  .Subscribe((arg) =>
                                  {
-                                     bookdata.version = arg.DataVersion;
+                                     book.version = arg.DataVersion;
                                  });
                       });
 

@@ -230,75 +230,75 @@ public partial class CharacterLoader : MonoBehaviour
             return;
         }
 
-        AssetData body = null;
-        AssetData head = null;
-        AssetData eyes = null;
-        AssetData nose = null;
-        AssetData mouth = null;
-        AssetData earrings = null;
-        AssetData faceDeco = null;
+        AssetData bodyAsset = null;
+        AssetData headAsset = null;
+        AssetData eyesAsset = null;
+        AssetData noseAsset = null;
+        AssetData mouthAsset = null;
+        AssetData earringsAsset = null;
+        AssetData faceDecoAsset = null;
 
-        if (character.Body != null && this.datastore.manifestData.assets.ContainsKey(character.Body)) { body = this.datastore.manifestData.assets[character.Body]; }
+        if (character.Body != null && this.datastore.manifestData.assets.ContainsKey(character.Body)) { bodyAsset = this.datastore.manifestData.assets[character.Body]; }
         else { Debug.LogError(character.Body); }
 
 
-        if (character.Head != null && this.datastore.manifestData.assets.ContainsKey(character.Head)) { head = this.datastore.manifestData.assets[character.Head]; }
+        if (character.Head != null && this.datastore.manifestData.assets.ContainsKey(character.Head)) { headAsset = this.datastore.manifestData.assets[character.Head]; }
         else { Debug.LogError(character.Head); }
 
-        if (character.Eyes != null && this.datastore.manifestData.assets.ContainsKey(character.Eyes)) { eyes = this.datastore.manifestData.assets[character.Eyes]; }
+        if (character.Eyes != null && this.datastore.manifestData.assets.ContainsKey(character.Eyes)) { eyesAsset = this.datastore.manifestData.assets[character.Eyes]; }
         else { Debug.LogError(character.Eyes); }
 
-        if (character.Nose != null && this.datastore.manifestData.assets.ContainsKey(character.Nose)) { nose = this.datastore.manifestData.assets[character.Nose]; }
+        if (character.Nose != null && this.datastore.manifestData.assets.ContainsKey(character.Nose)) { noseAsset = this.datastore.manifestData.assets[character.Nose]; }
         else { Debug.LogError(character.Nose); }
 
-        if (character.Mouth != null && this.datastore.manifestData.assets.ContainsKey(character.Mouth)) { mouth = this.datastore.manifestData.assets[character.Mouth]; }
+        if (character.Mouth != null && this.datastore.manifestData.assets.ContainsKey(character.Mouth)) { mouthAsset = this.datastore.manifestData.assets[character.Mouth]; }
         else { Debug.LogError(character.Mouth); }
 
-        if (character.Earrings != null && this.datastore.manifestData.assets.ContainsKey(character.Earrings)) { earrings = this.datastore.manifestData.assets[character.Earrings]; }
+        if (character.Earrings != null && this.datastore.manifestData.assets.ContainsKey(character.Earrings)) { earringsAsset = this.datastore.manifestData.assets[character.Earrings]; }
         else { Debug.LogError("Earrings: " + character.Earrings); }
 
-        if (character.FaceDeco != null && this.datastore.manifestData.assets.ContainsKey(character.FaceDeco)) { faceDeco = this.datastore.manifestData.assets[character.FaceDeco]; }
+        if (character.FaceDeco != null && this.datastore.manifestData.assets.ContainsKey(character.FaceDeco)) { faceDecoAsset = this.datastore.manifestData.assets[character.FaceDeco]; }
         else { Debug.LogError("Face Deco: " + character.FaceDeco); }
 
         AssetData hairAsset = null;
         if (character.Hair != null && this.datastore.manifestData.assets.ContainsKey(character.Hair)) { hairAsset = this.datastore.manifestData.assets[character.Hair]; }
         else { Debug.Log(character.Hair); }
 
-        if (body != null)
+        if (bodyAsset != null)
         {
-            LoadFiles(body.files, string.Empty, predicateMap["Body"], SetSprite);
+            LoadFiles(bodyAsset.files, string.Empty, predicateMap["Body"], SetSprite);
         }
 
-        if (head != null)
+        if (headAsset != null)
         {
-            LoadFiles(head.files, string.Empty, predicateMap["Head"], SetSprite);
+            LoadFiles(headAsset.files, string.Empty, predicateMap["Head"], SetSprite);
         }
 
-        if (eyes != null)
+        if (eyesAsset != null)
         {
-            LoadFiles(eyes.files, string.Empty, predicateMap["Eyes"], SetExpression);
+            LoadFiles(eyesAsset.files, string.Empty, predicateMap["Eyes"], SetExpression);
             if (expressions.ContainsKey("EyesNeutral")) SetSprite("Eyes", expressions["EyesNeutral"]);
         }
 
-        if (nose != null)
+        if (noseAsset != null)
         {
-            LoadFiles(nose.files, string.Empty, predicateMap["Nose"], SetSprite);
+            LoadFiles(noseAsset.files, string.Empty, predicateMap["Nose"], SetSprite);
         }
 
-        if (mouth != null)
+        if (mouthAsset != null)
         {
-            LoadFiles(mouth.files, string.Empty, predicateMap["Mouth"], SetExpression);
+            LoadFiles(mouthAsset.files, string.Empty, predicateMap["Mouth"], SetExpression);
             if (expressions.ContainsKey("MouthNeutral")) SetSprite("Mouth", expressions["MouthNeutral"]);
         }
 
-        if (earrings != null)
+        if (earringsAsset != null)
         {
-            LoadFiles(earrings.files, string.Empty, predicateMap["Earrings"], SetSprite);
+            LoadFiles(earringsAsset.files, string.Empty, predicateMap["Earrings"], SetSprite);
         }
 
-        if (faceDeco != null)
+        if (faceDecoAsset != null)
         {
-            LoadFiles(faceDeco.files, string.Empty, predicateMap["FaceDeco"], SetSprite);
+            LoadFiles(faceDecoAsset.files, string.Empty, predicateMap["FaceDeco"], SetSprite);
         }
 
         if (hairAsset != null)

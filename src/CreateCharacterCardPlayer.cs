@@ -24,9 +24,9 @@ public class CreateCharacterCardPlayer : CardPlayer
     {
         // The second category of the asset picks the slot, so every asset offered here needs at
         // least two categories or this index throws.
-        var categories = asset.categories[1];
+        var category = asset.categories[1];
 
-        switch (categories)
+        switch (category)
         {
             case "Body":
                     character.Body = asset.uid;
@@ -50,7 +50,7 @@ public class CreateCharacterCardPlayer : CardPlayer
                 // Any category that is not a base slot becomes an entry in the
                 // "-L031c_-H4eapwjRY-OQ" clothing set, overwriting an earlier pick for the same
                 // category.
-                character.clothingSets["-L031c_-H4eapwjRY-OQ"][categories] = asset.uid;
+                character.clothingSets["-L031c_-H4eapwjRY-OQ"][category] = asset.uid;
                 break;
         }
     }

@@ -295,8 +295,8 @@ public class DataPipeline
                 //get the next chapter based on book order
                 //iterate thru book
                 for(int i = 0; i < book.chapters.Count - 1; ++i) {
-                    var _chapter = book.chapters[i];                    
-                    if(_chapter.id == book.runtimeData.currentChapter) {
+                    var chapter = book.chapters[i];                    
+                    if(chapter.id == book.runtimeData.currentChapter) {
                         //if not found end on this iteration then set the next chapter
                         chapterId = book.chapters[i + 1].id;
                         break;

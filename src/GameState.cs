@@ -21,10 +21,9 @@ public class GameState {
         ManifestData data = this.datastore.manifestData;
         for (int i = 0; i < data.Cards.Count; i++) {
             CardData card = data.Cards[i];
-            System.Type tp = card.GetType();
-            if (tp == typeof(LabelCommandCardData)) {
-                LabelCommandCardData lcData = card as LabelCommandCardData;
-                this.labelToIndex.Add(lcData.label, i);
+            if (card.GetType() == typeof(LabelCommandCardData)) {
+                LabelCommandCardData labelCard = card as LabelCommandCardData;
+                this.labelToIndex.Add(labelCard.label, i);
             }
         }
     }

@@ -1,6 +1,6 @@
 using Zenject;
 
-public class LoginInstaller : MonoInstaller<TestInstaller>
+public class LoginInstaller : MonoInstaller<LoginInstaller>
 {
     public override void InstallBindings()
     {

@@ -34,8 +34,8 @@ public class TitleCardPlayer : CardPlayer
 
     public override IEnumerator RunCard(CardData card)
     {
-        var narrationCard = card as TitleCardData;
-        yield return storyRenderer.ShowNarration(narrationCard.title, 0.2f).ToYieldInstruction();
+        var titleCard = card as TitleCardData;
+        yield return storyRenderer.ShowNarration(titleCard.title, 0.2f).ToYieldInstruction();
         yield return ShouldHide(card.index + 1).ToYieldInstruction();
     }
 }
