@@ -29,7 +29,7 @@ public class BackgroundImageUI : MonoBehaviour
             {
                 // x and y are fractions of the background's own size. For example x = 0.5 on a
                 // 2000-wide rect gives an anchored x of -1000.
-                loadedBackgrounds[name].anchoredPosition = new Vector2((float)-loadedBackgrounds[name].rect.width * x, (float)-loadedBackgrounds[name].rect.height * y);
+                loadedBackgrounds[name].anchoredPosition = new Vector2(-loadedBackgrounds[name].rect.width * x, -loadedBackgrounds[name].rect.height * y);
             }
             return;
         }
@@ -49,7 +49,7 @@ public class BackgroundImageUI : MonoBehaviour
             Image imageUI = image.GetComponent<Image>();
             imageUI.sprite = (Sprite)sprite;
             image.localScale = new Vector3(scale, scale, scale);
-            image.anchoredPosition = new Vector2((float)-image.rect.width * x, (float)-image.rect.height * y);
+            image.anchoredPosition = new Vector2(-image.rect.width * x, -image.rect.height * y);
             loadedBackgrounds.Add(name, image);
         } else {
             var image = Instantiate(backgroundRawTemplate, this.transform);
@@ -63,7 +63,7 @@ public class BackgroundImageUI : MonoBehaviour
             // a 1080-high screen becomes 2160x1080.
             imageUI.rectTransform.sizeDelta = new Vector2(((float)imageUI.texture.width / imageUI.texture.height) * Screen.height, Screen.height);
             image.localScale = new Vector3(scale, scale, scale);
-            image.anchoredPosition = new Vector2((float)-image.rect.width * x, (float)-image.rect.height * y);
+            image.anchoredPosition = new Vector2(-image.rect.width * x, -image.rect.height * y);
             loadedBackgrounds.Add(name, image);
         }
     }
@@ -113,7 +113,7 @@ public class BackgroundImageUI : MonoBehaviour
         // Throws KeyNotFoundException if the name was never set up.
         RectTransform background = loadedBackgrounds[name];
         CanvasGroup canvasGroup = background.GetComponent<CanvasGroup>();
-        var targetPosition = new Vector2((float)-background.rect.width * x, (float)-background.rect.height * y);
+        var targetPosition = new Vector2(-background.rect.width * x, -background.rect.height * y);
         return Observable.WhenAll(
             Observable.Create<Unit>(observer =>
             {

@@ -28,7 +28,7 @@ public class BookCatalogueUI : MonoBehaviour
         storyRenderer.HideLoadingBackground();
         // Distinct keeps only the first occurrence of each tag, so rows follow the order of first
         // appearance.
-        var bookByCategory = data.books.ToObservable().SelectMany(book => book.tags.Select(tag => tag)).Distinct().Select(
+        var bookByCategory = data.books.ToObservable().SelectMany(book => book.tags).Distinct().Select(
             (tag) => new BookCategoryGroup{ categoryName = tag, books = data.books.ToObservable().Where(book => book.tags.Contains(tag)) }
         );
 
@@ -39,7 +39,7 @@ public class BookCatalogueUI : MonoBehaviour
             var category = Instantiate(categoryTemplate, contentPanel);
             category.gameObject.SetActive(true);
             return category.SetupCategory(group.categoryName, group.books, dataStore).Select(arg => new DisplayChapterModal { book = arg });
-        }).Merge(eventMessenger.EventStream<DisplayChapterModal>().Select(arg => arg));
+        }).Merge(eventMessenger.EventStream<DisplayChapterModal>());
 
         return 
             categories.SelectMany(bookChapter => storyRenderer.DisplayChapterLoadModal(bookChapter.book));

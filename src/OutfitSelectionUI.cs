@@ -139,13 +139,13 @@ public class OutfitSelectionUI : MonoBehaviour {
             .Switch()
             .Take(1)
             .TakeUntilDisable(this.gameObject)
-            .DoOnTerminate((() => {
+            .DoOnTerminate(() => {
                 foreach (var choiceInstance in choiceInstances) {
                     GameObject.Destroy(choiceInstance);
                 }
 
                 choiceInstances.Clear();
                 this.gameObject.SetActive(false);
-            }));
+            });
     }
 }

@@ -56,8 +56,7 @@ public class StoryRenderer : MonoBehaviour
     void RequestAtlas(string atlas, Action<SpriteAtlas> callback)
     {
         Debug.Log("REquest: " + atlas);
-        SpriteAtlas sa = (SpriteAtlas)datastore.store[atlas];
-        callback(sa);
+        callback((SpriteAtlas)datastore.store[atlas]);
     }
 
     /// <summary>
