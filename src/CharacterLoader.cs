@@ -646,7 +646,7 @@ public partial class CharacterLoader : MonoBehaviour
     }
 
     /// <summary>
-    /// bodyType is put in front of every key; all callers shown pass an empty string. The ".png"
+    /// bodyType is put in front of every key; all callers pass an empty string. The ".png"
     /// extension is removed so that file names match the store keys.
     /// </summary>
     private void LoadFiles(Dictionary<string, FileData> files, string bodyType, Func<FileData, string> predicate, Action<string, string> action)

@@ -3,7 +3,7 @@ using System.Linq;
 using Newtonsoft.Json;
 using UnityEngine;
 
-/// <summary>Jobs 7-12 and 16: the cards of stubs/Title's chapter 1, played as a reader plays them.</summary>
+/// <summary>The cards of stubs/Title's chapter 1, played as a reader plays them.</summary>
 public class CardTests
 {
     /// <summary>A reader's data saved at a card of chapter 1 (book properties as JSON), so play resumes there.</summary>

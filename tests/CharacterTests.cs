@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>Jobs 13, 14, 15 and 17: the player character's look, from play resumed at the card that makes it.</summary>
+/// <summary>The player character's look, from play resumed at the card that makes it.</summary>
 public class CharacterTests
 {
     static string Player(string screen)

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-/// <summary>Job 18: progress written as the reader plays, and a reopened book resuming there.</summary>
+/// <summary>Progress written as the reader plays, and a reopened book resuming there.</summary>
 public class ProgressTests
 {
     [Fact]

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>The rules that the card jobs rest on: play order, gotos, saved progress, character layers, manifest parsing.</summary>
+/// <summary>The rules that card play rests on: play order, gotos, saved progress, character layers, manifest parsing.</summary>
 public class RulesCardTests
 {
     static readonly string Chapter1 = Path.Combine(Session.Title, "chapters", "book1_ch1");
